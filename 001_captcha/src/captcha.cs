@@ -232,9 +232,9 @@ namespace captcha
       {
         // Only the first Content-Encoding value is checked. Any value containing "gzip" is
         // unpacked, while any other value or a missing header returns the raw body.
-        if (response.Headers.GetValues("Content-Encoding") != null)
+        if (Header.GetValues("Content-Encoding") != null)
         {
-          string encoding = response.Headers.GetValues("Content-Encoding")[0];
+          string encoding = Header.GetValues("Content-Encoding")[0];
 
           if (encoding.IndexOf("gzip") <= -1)
           {
