@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -94,6 +95,15 @@ namespace tests
             captcha.captcha requester = new captcha.captcha();
             requester.Set((HttpWebRequest)WebRequest.Create(url));
             Assert.Null(requester.Get());
+            // The failed request's 30 s timer must not cut off the next request on the same instance.
+            url = Serve(context =>
+            {
+                Thread.Sleep(27000);
+                Write(context, Encoding.UTF8.GetBytes("late"));
+            });
+            Thread.Sleep(5000);
+            requester.Set((HttpWebRequest)WebRequest.Create(url));
+            Assert.Equal("late", Encoding.UTF8.GetString(requester.Get()));
         }
     }
 }

@@ -47,6 +47,7 @@ namespace tests
                 new updatexml.updatexml { Version = "1.1", Url = "http://127.0.0.1/1.1.zip" }
             };
             xmloperation.xmloperation.SerializeToVersionXML(versions, path);
+            Assert.Throws<Exception>(() => xmloperation.xmloperation.SerializeToVersionXML(versions, ""));
             List<updatexml.updatexml> read = xmloperation.xmloperation.DeserializeFromVersionXML(File.ReadAllText(path));
             File.Delete(path);
             Assert.Equal(2, read.Count);

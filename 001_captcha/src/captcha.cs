@@ -130,9 +130,8 @@ namespace captcha
       try
       {
 
-        request.BeginGetResponse(UpdateItem, state);
         // This is a one-shot timer. After 30000 ms with no response, it aborts the request and
-        // releases the waiting Get.
+        // releases the waiting Get. It exists before the request starts, so the callback finds it.
         timer = new Timer(delegate(object o)
         {
           if (Completed == false)
@@ -143,13 +142,16 @@ namespace captcha
         },
                           null,
                           30000, -1);
+        request.BeginGetResponse(UpdateItem, state);
       }
       catch (WebException)
       {
+        timer.Dispose();
         GetStreamProcess.Set();
       }
       catch (Exception)
       {
+        timer.Dispose();
         GetStreamProcess.Set();
       }
     }
@@ -173,6 +175,9 @@ namespace captcha
       }
       catch (Exception)
       {
+        // A failed request stops its timer too, so it cannot abort or release a later Get.
+        Completed = true;
+        timer.Dispose();
         GetStreamProcess.Set();
       }
     }

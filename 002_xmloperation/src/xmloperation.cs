@@ -21,7 +21,7 @@ namespace xmloperation
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<account.account>));
                 // StreamWriter creates the file or overwrites an existing one at this path.
-                TextWriter sw = new StreamWriter(path);
+                using TextWriter sw = new StreamWriter(path);
                 serializer.Serialize(sw, obj);
                 sw.Close();
             }
@@ -43,7 +43,7 @@ namespace xmloperation
                 try
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<account.account>));
-                    TextReader sr = new StreamReader(path);
+                    using TextReader sr = new StreamReader(path);
                     // DTDs are prohibited and no resolver is set, so the file cannot pull in
                     // external entities or expand entity definitions.
                     XmlReader reader = XmlReader.Create(sr, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
@@ -79,7 +79,7 @@ namespace xmloperation
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<updatexml.updatexml>));
-                TextWriter sw = new StreamWriter(path);
+                using TextWriter sw = new StreamWriter(path);
                 serializer.Serialize(sw, obj);
                 sw.Close();
             }
@@ -89,6 +89,7 @@ namespace xmloperation
             }
             catch (Exception ex)
             {
+                throw new Exception(ex.ToString());
             }
         }
 
