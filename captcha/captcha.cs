@@ -70,9 +70,7 @@ namespace captcha
       PostData = "";
       location = null;
       requested.Method = "GET";
-      location = null;
       requested.ProtocolVersion = HttpVersion.Version10;
-      flagpost = false;
       requested.KeepAlive = false;
       request = requested;
     }
@@ -141,7 +139,7 @@ namespace captcha
           }
         },
                           null,
-                          30000, -1);
+                          30000, Timeout.Infinite);
         request.BeginGetResponse(UpdateItem, state);
       }
       catch (WebException)
@@ -204,13 +202,12 @@ namespace captcha
       MemoryStream memoryStream = new MemoryStream();
       Stream responseStream = null;
 
-      read = 0;
       try
       {
         responseStream = response.GetResponseStream();
         buffer = new byte[8192];
         // Read errors are swallowed, so a broken transfer returns the bytes received so far.
-        while ((read = responseStream.Read(buffer, 0, 8192)) > 0)
+        while ((read = responseStream.Read(buffer, 0, buffer.Length)) > 0)
         {
           memoryStream.Write(buffer, 0, read);
         }
@@ -259,7 +256,6 @@ namespace captcha
       }
       MemoryStream decompressed = new MemoryStream();
       buffer = new byte[1];
-      read = 0;
       try
       {
         GZipInputStream gzinput = new GZipInputStream(memoryStream);
@@ -269,31 +265,20 @@ namespace captcha
           // error is returned.
           while ((read = gzinput.Read(buffer, 0, 1)) != 0)
           {
-            if (read == 0)
-            {
-              break;
-            }
             decompressed.Write(buffer, 0, read);
           }
         }
         finally
         {
-          if (gzinput != null) ((IDisposable)gzinput).Dispose();
+          gzinput.Dispose();
         }
       }
       catch (Exception)
       {
       }
 
-      if (decompressed != null)
-      {
-        decompressed.Seek(0, SeekOrigin.Begin);
-        return decompressed;
-      }
-      else
-      {
-        return memoryStream;
-      }
+      decompressed.Seek(0, SeekOrigin.Begin);
+      return decompressed;
 
     }
 
