@@ -140,7 +140,7 @@ namespace captcha
         },
                           null,
                           30000, Timeout.Infinite);
-        request.BeginGetResponse(UpdateItem, state);
+        request.BeginGetResponse(ResponseCallback, state);
       }
       catch (WebException)
       {
@@ -154,7 +154,7 @@ namespace captcha
       }
     }
 
-    private void UpdateItem(IAsyncResult result)
+    private void ResponseCallback(IAsyncResult result)
     {
       state = (RequestState)result.AsyncState;
       HttpWebRequest request = state.Request;
@@ -168,7 +168,7 @@ namespace captcha
         Completed = true;
         timer.Dispose();
         // The body is read before the event is set, so Get sees the finished stream.
-        responseStream = process_getstring();
+        responseStream = ReadResponse();
         GetStreamProcess.Set();
       }
       catch (Exception)
@@ -180,7 +180,7 @@ namespace captcha
       }
     }
 
-    private MemoryStream process_getstring()
+    private MemoryStream ReadResponse()
     {
 
       if (response != null)
