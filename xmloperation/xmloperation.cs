@@ -49,9 +49,9 @@ namespace xmloperation
                     XmlReader reader = XmlReader.Create(sr, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
                     // XmlSerializer wraps malformed or mismatched XML in
                     // InvalidOperationException, caught below.
-                    List<account.account> account = (List<account.account>)serializer.Deserialize(reader);
+                    List<account.account> accounts = (List<account.account>)serializer.Deserialize(reader);
                     sr.Close();
-                    return account;
+                    return accounts;
                 }
                 catch (FileNotFoundException fnfex)
                 {
@@ -103,9 +103,9 @@ namespace xmloperation
                 var stream = new MemoryStream(Encoding.Default.GetBytes(str));
                 // Same reader settings as the account file: no DTD, no external resolution.
                 XmlReader reader = XmlReader.Create(stream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-                List<updatexml.updatexml> update = (List<updatexml.updatexml>)serializer.Deserialize(reader);
+                List<updatexml.updatexml> updates = (List<updatexml.updatexml>)serializer.Deserialize(reader);
                 stream.Close();
-                return update;
+                return updates;
             }
             catch (InvalidOperationException ioex)
             {
